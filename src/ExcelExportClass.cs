@@ -31,7 +31,7 @@ namespace ExcelConsoleApplication
             // A file named excel_lang.dll in the working directory is read as plain UTF-8 text,
             // one caption per line; it must have at least 8 lines (sheet name, then seven column
             // captions) or header creation throws.
-            string dllpath = Environment.CurrentDirectory + "\\" + "excel_lang.dll";
+            string dllpath = Environment.CurrentDirectory + "/" + "excel_lang.dll";
             if(File.Exists(dllpath))
             {
                 obj_str_list.Clear();

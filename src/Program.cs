@@ -35,7 +35,7 @@ namespace ExcelConsoleApplication
                 
                 // The database is looked up under the working directory, while photo paths are
                 // relative, so both only agree when the process runs from the tool's own folder.
-                string pathDb = Environment.CurrentDirectory + "\\" + "image\\" + strDevId + @"\data\face_jpglog.db";
+                string pathDb = Environment.CurrentDirectory + "/" + "image/" + strDevId + @"/data/face_jpglog.db";
                 string cs = @"data source = " + pathDb;
                 SQLiteConnection cnn = new SQLiteConnection(cs);
                 cnn.Open();
