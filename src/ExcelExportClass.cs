@@ -86,14 +86,17 @@ namespace ExcelConsoleApplication
         ObservableCollection<string> obj_str_list = new ObservableCollection<string>();
         public void CloseExcelFile()
         {
+            // nIndex 0: no row was written since the last file, so there is nothing to write.
+            if(nIndex == 0)
+            {
+                return;
+            }
             try
             {
                 // Files are named by a counter starting at 0, e.g. the second file is "1.xls".
                 string strFilePath = m_strVisitorFilePath + @"/" + nFileIndex + @".xls";
                 Console.WriteLine(strFilePath);
-                // File.OpenWrite does not truncate, so an existing longer file keeps trailing
-                // bytes past the new workbook.
-                using (FileStream fs = File.OpenWrite(strFilePath))
+                using (FileStream fs = File.Create(strFilePath))
                 {
                     workbook.Write(fs);
                 }

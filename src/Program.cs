@@ -62,7 +62,7 @@ namespace ExcelConsoleApplication
                 reader.Close();
                 cnn.Close();
                 // Writes the last, partly filled file; if the row count was an exact multiple of
-                // 100 no workbook is open, so this fails and only prints the error.
+                // 100 (or zero) no row is left and nothing is written.
                 obj.CloseExcelFile();
             }
             catch (Exception ex)

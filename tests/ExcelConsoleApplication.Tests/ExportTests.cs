@@ -53,9 +53,9 @@ namespace ExcelConsoleApplication.Tests
             return process.ExitCode;
         }
 
-        HSSFWorkbook Read(string name)
+        HSSFWorkbook Read(string file)
         {
-            using var stream = File.OpenRead(Path.Combine(work, "out", name));
+            using var stream = File.OpenRead(Path.Combine(work, file));
             return new HSSFWorkbook(stream);
         }
 
@@ -72,7 +72,7 @@ namespace ExcelConsoleApplication.Tests
 
             Assert.Equal(1, Run("out", "D1"));
 
-            using var workbook = Read("0.xls");
+            using var workbook = Read("out/0.xls");
             ISheet sheet = workbook.GetSheet("visitors records");
             Assert.Equal(new[] { "id", "name", "date", "time", "temperature", "wear a mask", "image" }, Cells(sheet.GetRow(0)));
             Assert.Equal(new[] { "1", "Alice", "2026-12-01", "08:00:00", "36.6", "1" }, Cells(sheet.GetRow(1)));
@@ -91,9 +91,34 @@ namespace ExcelConsoleApplication.Tests
 
             Assert.Equal(1, Run("out", "D1"));
 
-            using var workbook = Read("0.xls");
+            using var workbook = Read("out/0.xls");
             Assert.Equal("Besucher", workbook.GetSheetName(0));
             Assert.Equal(captions.Skip(1), Cells(workbook.GetSheetAt(0).GetRow(0)));
+        }
+
+        [Fact]
+        public void StartsNewWorkbookAfter100Visitors()
+        {
+            LayDatabase("D1", Enumerable.Range(1, 101).Select(i => (i, "v" + i, "none.jpg")));
+            LayDatabase("D2", Enumerable.Range(1, 100).Select(i => (i, "v" + i, "none.jpg")));
+
+            Assert.Equal(1, Run("out", "D1"));
+            Assert.Equal(1, Run("exact", "D2"));
+
+            using (var first = Read("out/0.xls"))
+            {
+                ISheet sheet = first.GetSheetAt(0);
+                Assert.Equal(100, sheet.LastRowNum);
+                Assert.Equal("100", sheet.GetRow(100).GetCell(0).StringCellValue);
+            }
+            using (var second = Read("out/1.xls"))
+            {
+                ISheet sheet = second.GetSheetAt(0);
+                Assert.Equal("id", sheet.GetRow(0).GetCell(0).StringCellValue);
+                Assert.Equal(1, sheet.LastRowNum);
+                Assert.Equal("101", sheet.GetRow(1).GetCell(0).StringCellValue);
+            }
+            Assert.Equal(new[] { "0.xls" }, Directory.GetFiles(Path.Combine(work, "exact")).Select(Path.GetFileName));
         }
 
         [Fact]
