@@ -119,6 +119,12 @@ namespace ExcelConsoleApplication.Tests
                 Assert.Equal("101", sheet.GetRow(1).GetCell(0).StringCellValue);
             }
             Assert.Equal(new[] { "0.xls" }, Directory.GetFiles(Path.Combine(work, "exact")).Select(Path.GetFileName));
+
+            // A smaller export into a folder that holds a larger 0.xls replaces the file whole.
+            LayDatabase("D3", new[] { (1, "Alice", "none.jpg") });
+            Assert.Equal(1, Run("fresh", "D3"));
+            Assert.Equal(1, Run("exact", "D3"));
+            Assert.Equal(new FileInfo(Path.Combine(work, "fresh", "0.xls")).Length, new FileInfo(Path.Combine(work, "exact", "0.xls")).Length);
         }
 
         [Fact]
