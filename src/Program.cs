@@ -172,7 +172,7 @@ namespace ExcelConsoleApplication
                 Console.WriteLine(strVisitorFilePath);
                 // The whole workbook is held in memory until this point; nothing is written if any
                 // row failed before.
-                using (FileStream fs = File.OpenWrite(strVisitorFilePath))
+                using (FileStream fs = File.Create(strVisitorFilePath))
                 {
                     workbook.Write(fs);
                 }
