@@ -45,8 +45,8 @@ namespace ExcelConsoleApplication
         }
 
         /// <summary>
-        /// Starts a fresh workbook with a header row; returns 1 on success and -1 on failure, but
-        /// WriteOneLine ignores the result.
+        /// Starts a fresh workbook with a header row; returns 1 on success and -1 on failure, on
+        /// which WriteOneLine writes no row.
         /// </summary>
         int InitExcelInfo()
         {
@@ -119,7 +119,10 @@ namespace ExcelConsoleApplication
                 // was closed.
                 if(nIndex == 0)
                 {
-                    InitExcelInfo();
+                    if(InitExcelInfo() < 0)
+                    {
+                        return -1;
+                    }
                 }
                 IRow headerRow = sheet1.CreateRow(nIndex);
                 // Row height is in 1/20ths of a point, so 1600 gives 80-point rows to fit the
