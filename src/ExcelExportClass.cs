@@ -143,11 +143,11 @@ namespace ExcelConsoleApplication
                 {
                     byte[] bytes = File.ReadAllBytes(pictureOnePath);
                     int pictureIdx = workbook.AddPicture(bytes, PictureType.JPEG);
-                    HSSFPatriarch patriarch = (HSSFPatriarch)sheet1.CreateDrawingPatriarch();
+                    IDrawing patriarch = sheet1.CreateDrawingPatriarch();
                     // The picture fills column 6 of this row, offset 70 and 10 units from the
                     // top-left corner of the cell.
-                    HSSFClientAnchor anchor = new HSSFClientAnchor(70, 10, 0, 0, (short)6, nIndex, (short)7, nIndex + 1);  //anchor-->锚定:position which is used to place the corners of the image within the cells. 
-                    HSSFPicture pict = (HSSFPicture)patriarch.CreatePicture(anchor, pictureIdx);
+                    HSSFClientAnchor anchor = new HSSFClientAnchor(70, 10, 0, 0, 6, nIndex, 7, nIndex + 1);  //anchor-->锚定:position which is used to place the corners of the image within the cells. 
+                    patriarch.CreatePicture(anchor, pictureIdx);
                 }
 
                 nIndex++;
