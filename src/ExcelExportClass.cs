@@ -124,16 +124,16 @@ namespace ExcelConsoleApplication
                         return -1;
                     }
                 }
-                IRow headerRow = sheet1.CreateRow(nIndex);
+                IRow row = sheet1.CreateRow(nIndex);
                 // Row height is in 1/20ths of a point, so 1600 gives 80-point rows to fit the
                 // photo.
-                headerRow.Height = 1600;
-                headerRow.CreateCell(0, CellType.String).SetCellValue(id);
-                headerRow.CreateCell(1, CellType.String).SetCellValue(name);
-                headerRow.CreateCell(2, CellType.String).SetCellValue(date);
-                headerRow.CreateCell(3, CellType.String).SetCellValue(time);
-                headerRow.CreateCell(4, CellType.String).SetCellValue(temp);
-                headerRow.CreateCell(5, CellType.String).SetCellValue(ismask);
+                row.Height = 1600;
+                row.CreateCell(0, CellType.String).SetCellValue(id);
+                row.CreateCell(1, CellType.String).SetCellValue(name);
+                row.CreateCell(2, CellType.String).SetCellValue(date);
+                row.CreateCell(3, CellType.String).SetCellValue(time);
+                row.CreateCell(4, CellType.String).SetCellValue(temp);
+                row.CreateCell(5, CellType.String).SetCellValue(ismask);
 
                 // Slashes in the stored photo path are turned into '@' to match the flattened file
                 // names in the temp folder.

@@ -28,8 +28,8 @@ namespace ExcelConsoleApplication
             // The output folder is created up front because CloseExcelFile writes into it without
             // checking.
             Directory.CreateDirectory(strVisitorFilePath);
-            ExcelExportClass obj = new ExcelExportClass();
-            obj.Init(strVisitorFilePath,strDevId);
+            ExcelExportClass exporter = new ExcelExportClass();
+            exporter.Init(strVisitorFilePath,strDevId);
             try
             {
                 
@@ -57,13 +57,13 @@ namespace ExcelConsoleApplication
                     string m_jpgpath = reader["m_jpgpath"] == DBNull.Value ? "NULL" : reader["m_jpgpath"].ToString();
                     // The return value is ignored, so a failed row is only reported on the console
                     // and the export goes on.
-                    obj.WriteOneLine(m_id, m_name, m_date, m_time, m_temp, m_ismask, m_jpgpath);
+                    exporter.WriteOneLine(m_id, m_name, m_date, m_time, m_temp, m_ismask, m_jpgpath);
                 }
                 reader.Close();
                 cnn.Close();
                 // Writes the last, partly filled file; if the row count was an exact multiple of
                 // 100 (or zero) no row is left and nothing is written.
-                obj.CloseExcelFile();
+                exporter.CloseExcelFile();
             }
             catch (Exception ex)
             {
